@@ -146,7 +146,7 @@ namespace CSTargetWindow
             try
             {
                 // This only creates the COM object; nothing in this method opens the device or
-                // sets m_bDeviceOpen, so IsAlive stays false until that is done elsewhere.
+                // sets m_bDeviceOpen, so IsAlive stays false until OpenPMACDevice opens it.
                 Pmac = new PCOMMSERVERLib.PmacDeviceClass();
                 // Handlers are attached right after creation so messages raised during the open
                 // are not lost.
@@ -160,6 +160,18 @@ namespace CSTargetWindow
                 Pmac = null;
                 SendToList("ERROR: Failed to open the Motion Control Device (PMAC).");
             }
+        }
+
+        /// <summary>
+        /// Attaches the callbacks below to the events of the PmacDevice object
+        /// </summary>
+        private static void SetAllEvents()
+        {
+            Pmac.Unsolicited += new _IPmacDeviceEvents_UnsolicitedEventHandler(OnUnsolicited);
+            Pmac.Progress += new _IPmacDeviceEvents_ProgressEventHandler(OnProgress);
+            Pmac.Message += new _IPmacDeviceEvents_MessageEventHandler(OnMessage);
+            Pmac.Error += new _IPmacDeviceEvents_ErrorEventHandler(OnError);
+            Pmac.Interrupt += new _IPmacDeviceEvents_InterruptEventHandler(OnInterrupt);
         }
 
         /// <summary>
@@ -253,6 +265,54 @@ namespace CSTargetWindow
                     break;
             }
             SendToList(sout);
+        }
+
+        //======================================================================
+        //* METHOD         : OpenPMACDevice()
+        //* DESCRIPTION    : Opens the device identified by m_nDevice.
+        //* PARAMETERS     : None.
+        //* EFFECTS        : Opens communications to the pmac hardware.
+        //* RETURN VALUE   : An integer value indicating the result of the open.
+        //========================================================================
+        /// <summary>
+        /// This function opens the device identified by <i>m_nDevice</i>.
+        /// </summary>
+        /// <remarks> DeviceInit must have created the PmacDevice object
+        /// first. ClosePMACDevice releases what the open takes.
+        /// </remarks>
+        /// <returns> 
+        /// <list type="bullet">
+        ///     <item>
+        ///         <term>Success - </term>
+        ///         <description>1</description>
+        ///     </item><item>
+        ///         <term>Failure - </term>
+        ///         <description>0</description>
+        ///     </item>
+        /// </list>
+        /// </returns>
+        public static int OpenPMACDevice() 
+        {
+            bool bSucceeded;
+            int nRetVal = 0;
+
+            if (Pmac != null)
+            {
+                Pmac.Open(m_nDevice, out bSucceeded);
+                m_bDeviceOpen = bSucceeded;
+
+                if (m_bDeviceOpen == true)
+                {
+                    SendToList("Motion Control Device " + m_nDevice + " is open.");
+                    nRetVal = 1;
+                }
+                else
+                {
+                    SendToList("ERROR: Motion Control Device " + m_nDevice + " did not open.");
+                }
+            }
+
+            return (nRetVal);
         }
 
         //======================================================================
