@@ -7,7 +7,6 @@
 //*                  LedColorOff when Off, with LabelTop above it and
 //*                  LabelBottom below it.
 //========================================================================
-using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -29,12 +28,12 @@ namespace LBSoft.IndustrialCtrls.Leds
         }
 
         public int BlinkInterval { get; set; }
-        public string LabelTop { get; set; } = "";
-        public string LabelBottom { get; set; } = "";
+        public string LabelTop { get; set; }
+        public string LabelBottom { get; set; }
         public LedLabelPosition LabelPosition { get; set; }
-        public Color LedColorOn { get; set; } = Color.Red;
-        public Color LedColorOff { get; set; } = Color.DarkRed;
-        public SizeF LedSize { get; set; } = new SizeF(10F, 10F);
+        public Color LedColorOn { get; set; }
+        public Color LedColorOff { get; set; }
+        public SizeF LedSize { get; set; }
         public LedShape Shape { get; set; }
 
         /// <summary>
