@@ -505,7 +505,7 @@ namespace CSTargetWindow
                     UpdateControls();
                     SetParams();
                 }
-                catch(FormatException)
+                catch(Exception ex) when (ex is FormatException || ex is OverflowException)
                 {
                     // An empty box also ends up here, since Convert.ToInt32 throws FormatException
                     // on an empty string.
@@ -527,7 +527,7 @@ namespace CSTargetWindow
                 UpdateControls();
                 SetParams();
             }
-            catch(FormatException )
+            catch(Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 MessageBox.Show( "The text entered \"" + tbSlewRunning.Text + "\" is in a format that is unrecognizable. Please correct." );
                 // Focus returns to the box so the operator must correct the entry before moving
@@ -542,10 +542,14 @@ namespace CSTargetWindow
 
         private void tkbSlewRunning_Scroll(object sender, System.EventArgs e)
         {
-            // The timer stays off while dragging so a tick does not snap the slider back. The
-            // value is committed only on MouseUp.
+            // The timer stays off while dragging so a tick does not snap the slider back. A drag
+            // is committed on MouseUp; a move by keys or wheel, with no button down, at once.
             timer1.Enabled = false;
             tbSlewRunning.Text = tkbSlewRunning.Value.ToString();
+            if( Control.MouseButtons == MouseButtons.None )
+            {
+                tkbSlewRunning_MouseUp( sender, null );
+            }
         }
 
         //===========================================================
@@ -554,7 +558,7 @@ namespace CSTargetWindow
         private void tkbSlewRunning_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
         {
                 // Committing writes the slider value to the controller and restarts the timer that
-                // Scroll stopped.
+                // Scroll stopped. Scroll calls this too, with no event arguments.
                 Q31 = Convert.ToInt32( tkbSlewRunning.Value );
                 UpdateControls();
                 SetParams();
@@ -576,7 +580,7 @@ namespace CSTargetWindow
                     UpdateControls();
                     SetParams();
                 }
-                catch(FormatException)
+                catch(Exception ex) when (ex is FormatException || ex is OverflowException)
                 {
                     MessageBox.Show( "The text entered \"" + tbSlewStopped.Text + "\" is in a format that is unrecognizable. Please correct." );
                 }
@@ -596,7 +600,7 @@ namespace CSTargetWindow
                 UpdateControls();
                 SetParams();
             }
-            catch(FormatException)
+            catch(Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 MessageBox.Show( "The text entered \"" + tbSlewStopped.Text + "\" is in a format that is unrecognizable. Please correct." );
                 tbSlewStopped.Focus();
@@ -611,6 +615,10 @@ namespace CSTargetWindow
         {
             timer1.Enabled = false;
             tbSlewStopped.Text = tkbSlewStopped.Value.ToString();
+            if( Control.MouseButtons == MouseButtons.None )
+            {
+                tkbSlewStopped_MouseUp( sender, null );
+            }
         }
 
         //===========================================================
@@ -675,6 +683,10 @@ namespace CSTargetWindow
             timer1.Enabled = false;
             // Slider positions are hundredths, so position 10 shows as 0.1.
             tbFastAccel.Text = (tkbFastAccel.Value/100.0).ToString();
+            if( Control.MouseButtons == MouseButtons.None )
+            {
+                tkbFastAccel_MouseUp( sender, null );
+            }
         }
 
         //===========================================================
@@ -737,6 +749,10 @@ namespace CSTargetWindow
         {
             timer1.Enabled = false;
             tbSlowAccel.Text = (tkbSlowAccel.Value/100.0).ToString();
+            if( Control.MouseButtons == MouseButtons.None )
+            {
+                tkbSlowAccel_MouseUp( sender, null );
+            }
         }
 
         //===========================================================
@@ -769,11 +785,12 @@ namespace CSTargetWindow
             // Without a live controller GetParams leaves the local values, so the comparison below
             // sees no change.
             GetParams();
-            // Accels are compared as the value times 100 against the slider position. Any
-            // difference, including a controller value outside the slider range, refreshes the
-            // controls and writes the clamped values back. Example: 400 read for Q31 is shown and
-            // written as 300.
-            if( Q31 != tkbSlewRunning.Value || Q32 != tkbSlewStopped.Value || Q33*100.0 != tkbFastAccel.Value || Q34*100.0 != tkbSlowAccel.Value )
+            // Accels are compared as the slider position UpdateControls gives them, so a value
+            // such as 0.07, whose hundredths are not exact, is no change. Any difference,
+            // including a controller value outside the slider range, refreshes the controls and
+            // writes the clamped values back. Example: 400 read for Q31 is shown and written as
+            // 300.
+            if( Q31 != tkbSlewRunning.Value || Q32 != tkbSlewStopped.Value || (int) ( Q33*100.0 ) != tkbFastAccel.Value || (int) ( Q34*100.0 ) != tkbSlowAccel.Value )
             {
                 UpdateControls();
                 SetParams();

@@ -531,9 +531,9 @@ namespace CSTargetWindow
             }
             else
             {
-                // With no device object the method returns 0, which callers cannot tell apart from
-                // a successful reply; check response or IsAlive instead.
+                // With no device object the method fails with -1.
                 response = "Device not opened.";
+                nRetVal = -1;
             }
 
             return  (nRetVal);			
@@ -600,14 +600,11 @@ namespace CSTargetWindow
             if (Pmac != null)
             {
                 short val;
-                // Address is in bytes; the success reported by the library is overwritten below.
+                // Address is in bytes.
                 Pmac.DPRGetShort(m_nDevice, address, out val, out success);
                 // The signed 16-bit value widens to int, so a stored 0xFFFF reads as -1, not
                 // 65535.
                 iVal = Convert.ToInt32(val);
-                // success is forced to true whenever Pmac exists, regardless of what the library
-                // reported.
-                success = true;
             }
             else
             {
@@ -626,8 +623,6 @@ namespace CSTargetWindow
                 // The cast keeps only the low 16 bits, so 70000 is written as 4464 and 40000 as
                 // -25536.
                 Pmac.DPRSetShort(m_nDevice, address, (short)newval, out success);
-                // As with the reads, the library's success value is replaced by true.
-                success = true;
             }
             else
             {
@@ -662,9 +657,6 @@ namespace CSTargetWindow
                 int val;
                 Pmac.DPRGetLong(m_nDevice, address, out val, out success);
                 iVal = Convert.ToInt32(val);
-                // success is forced to true whenever Pmac exists, regardless of what the library
-                // reported.
-                success = true;
             }
             else
             {
@@ -679,8 +671,6 @@ namespace CSTargetWindow
             if (Pmac != null)
             {
                 Pmac.DPRSetLong(m_nDevice, address, newval, out success);
-                // As with the reads, the library's success value is replaced by true.
-                success = true;
             }
             else
             {
@@ -717,9 +707,6 @@ namespace CSTargetWindow
                 // Widening float to double is exact, but the value keeps only float precision, so
                 // 0.1 reads back as about 0.100000001490116.
                 dVal = Convert.ToDouble(val);
-                // success is forced to true whenever Pmac exists, regardless of what the library
-                // reported.
-                success = true;
             }
             else
             {
@@ -736,8 +723,6 @@ namespace CSTargetWindow
                 // The cast rounds to the nearest float, so a double stored and read back may
                 // differ, as 0.1 does.
                 Pmac.DPRSetFloat(m_nDevice, address, (float)newval, out success);
-                // As with the reads, the library's success value is replaced by true.
-                success = true;
             }
             else
             {

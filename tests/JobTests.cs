@@ -39,6 +39,10 @@ namespace CSTargetWindow.Tests
                 Assert.Equal("0.15", Field<TextBox>(dlg, "tbSlowAccel").Text);
 
                 dlg.Show();
+                // A slider moved by key has no mouse release, and is written at once.
+                Call(Field<TrackBar>(dlg, "tkbSlewRunning"), "OnKeyDown", new KeyEventArgs(Keys.Right));
+                Assert.Equal(125, Short(4652));
+
                 Field<Button>(dlg, "butDefaults").PerformClick();
             }
             Assert.Equal(new double[] { 150, 200, 0.1, 0.02 }, new[] { Short(4652), Short(4654), Float(4656), Float(4660) });
@@ -130,6 +134,11 @@ namespace CSTargetWindow.Tests
             PMACSupport.DPRGetLong(100, out value, out get);
             Assert.True(set && get);
             Assert.Equal(123456789, value);
+
+            // An address outside the memory fails, and the failure reaches the caller.
+            PMACSupport.DPRSetShort(1 << 20, 1, out set);
+            PMACSupport.DPRGetShort(1 << 20, out value, out get);
+            Assert.False(set || get);
         }
 
         [Fact]

@@ -35,6 +35,13 @@ namespace CSTargetWindow.Tests
             bool ok;
             using (Configure dlg = new Configure())
             {
+                // An accel whose hundredths are not exact in floating point, such as 0.07, is no
+                // change, so text being typed in a box is left alone.
+                Enter(dlg, "tbFastAccel", "0.07");
+                Field<TextBox>(dlg, "tbSlowAccel").Text = "0.1";
+                Call(dlg, "timer1_Tick", null, null);
+                Assert.Equal("0.1", Field<TextBox>(dlg, "tbSlowAccel").Text);
+
                 PMACSupport.DPRSetShort(4654, 400, out ok);
                 Call(dlg, "timer1_Tick", null, null);
                 Assert.Equal(300, Field<TrackBar>(dlg, "tkbSlewStopped").Value);
