@@ -411,19 +411,19 @@ namespace CSTargetWindow
             // 50, above 21, so it becomes 0.21.
             if( Q31 < tkbSlewRunning.Minimum )
             {
-                Q31 = (short) tkbSlewRunning.Minimum;
+                Q31 = tkbSlewRunning.Minimum;
             }
             if( Q31 > tkbSlewRunning.Maximum )
             {
-                Q31 = (short) tkbSlewRunning.Maximum;
+                Q31 = tkbSlewRunning.Maximum;
             }
             if( Q32 < tkbSlewStopped.Minimum )
             {
-                Q32 = (short) tkbSlewStopped.Minimum;
+                Q32 = tkbSlewStopped.Minimum;
             }
             if( Q32 > tkbSlewStopped.Maximum )
             {
-                Q32 = (short) tkbSlewStopped.Maximum;
+                Q32 = tkbSlewStopped.Maximum;
             }
             if( Q33*100 < tkbFastAccel.Minimum )
             {
@@ -559,7 +559,7 @@ namespace CSTargetWindow
         {
                 // Committing writes the slider value to the controller and restarts the timer that
                 // Scroll stopped. Scroll calls this too, with no event arguments.
-                Q31 = Convert.ToInt32( tkbSlewRunning.Value );
+                Q31 = tkbSlewRunning.Value;
                 UpdateControls();
                 SetParams();
                 timer1.Enabled = true;
@@ -626,7 +626,7 @@ namespace CSTargetWindow
 
         private void tkbSlewStopped_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
         {
-            Q32 = Convert.ToInt32( tkbSlewStopped.Value );
+            Q32 = tkbSlewStopped.Value;
             UpdateControls();
             SetParams();
             timer1.Enabled = true;
