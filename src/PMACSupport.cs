@@ -604,7 +604,7 @@ namespace CSTargetWindow
                 Pmac.DPRGetShort(m_nDevice, address, out val, out success);
                 // The signed 16-bit value widens to int, so a stored 0xFFFF reads as -1, not
                 // 65535.
-                iVal = Convert.ToInt32(val);
+                iVal = val;
             }
             else
             {
@@ -654,9 +654,7 @@ namespace CSTargetWindow
         {
             if (Pmac != null)
             {
-                int val;
-                Pmac.DPRGetLong(m_nDevice, address, out val, out success);
-                iVal = Convert.ToInt32(val);
+                Pmac.DPRGetLong(m_nDevice, address, out iVal, out success);
             }
             else
             {
@@ -706,7 +704,7 @@ namespace CSTargetWindow
                 Pmac.DPRGetFloat(m_nDevice, address, out val, out success);
                 // Widening float to double is exact, but the value keeps only float precision, so
                 // 0.1 reads back as about 0.100000001490116.
-                dVal = Convert.ToDouble(val);
+                dVal = val;
             }
             else
             {
