@@ -555,21 +555,19 @@ namespace CSTargetWindow
         /// Asks Pmac to report on its data reply, PROMPT or CR response and receives a string back
         /// </summary>
         /// <param name="question"></param>
-        /// <param name="rpos"></param>
+        /// <param name="response"></param>
         /// <returns></returns>
-        public static int GetControlResponse( short question, out string rpos) 
+        public static int GetControlResponse( short question, out string response) 
         {        
             int lret = 0;
-            string str = "";
             if (Pmac != null)
             {
-                Pmac.GetControlResponseEx(m_nDevice, question, out str, out lret);
-                rpos = str;
+                Pmac.GetControlResponseEx(m_nDevice, question, out response, out lret);
                 return (lret);
             }
             else
             {
-                rpos = str;
+                response = "";
                 // With no device object this returns 0 and an empty string.
                 return (lret);
             }
